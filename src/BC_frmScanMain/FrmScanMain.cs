@@ -186,12 +186,13 @@ namespace BC_frmScanMain
             this.tabCtrlMain.Location = new System.Drawing.Point(this.tabCtrlMain.Location.X, this.tabCtrlMain.Location.Y - 25);
             //End
 
-            FConfigFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase), "MelneVan.xml");
+            FConfigFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath), "MelneVan.xml");
             LoadIniFile();
             BcSound.ConfigSound(FPlaySound);
 
             // First request of the start-up chain. Everything after it is sent from
             // AnalyseXmlTransaction as each reply arrives.
+            CreateHandle();
             List<string> myXmlinfo = BC_XmlTrx.BCXmlTrx.GetScanInfoXml(FGunNo, FUserName);
             SendXmlTrx(myXmlinfo);
 
@@ -477,7 +478,7 @@ namespace BC_frmScanMain
             // 
             this.labIpAddress.Location = new System.Drawing.Point(92, 3);
             this.labIpAddress.Name = "labIpAddress";
-            this.labIpAddress.Size = new System.Drawing.Size(136, 15);
+            this.labIpAddress.Size = new System.Drawing.Size(136, 16);
             this.labIpAddress.Text = "IP:";
             // 
             // lblJMSDBName
@@ -491,7 +492,7 @@ namespace BC_frmScanMain
             // 
             this.labScanNo.Location = new System.Drawing.Point(6, 3);
             this.labScanNo.Name = "labScanNo";
-            this.labScanNo.Size = new System.Drawing.Size(80, 15);
+            this.labScanNo.Size = new System.Drawing.Size(80, 16);
             this.labScanNo.Text = "Scan # XX";
             // 
             // FrmScanMain
@@ -762,7 +763,11 @@ namespace BC_frmScanMain
             {
                 FrmScanMain frm = new FrmScanMain();
                 frm.DoScale();
-                Application.Run(frm);
+                // A refusal in the start-up chain can close the form before it is run.
+                if (!frm.IsDisposed)
+                {
+                    Application.Run(frm);
+                }
             }
             else
             {
@@ -1595,7 +1600,7 @@ namespace BC_frmScanMain
                             {
                                 this.labVersion.Text = VERSION_NO + "\n" + "Advanced Search";
                                 this.labVersion.Location = new Point(this.labVersion.Location.X, 1);
-                                this.labVersion.Size = new Size(this.labVersion.Size.Width, 25);
+                                this.labVersion.Size = new Size(this.labVersion.Size.Width, 26);
                                 this.labVersion.Font = new Font(labVersion.Font.Name, (float)(8), FontStyle.Regular);
                             }
 
@@ -1629,6 +1634,7 @@ namespace BC_frmScanMain
                                     ShowMessage("Le magasin n'est pas autorisé à utiliser ce lecteur de prix.  L'application va terminer.", "Erreur - Magasin", BC_frmShowMessage.MessageTypeEnum.MsgError);
                                 }
                                 this.Close();
+                                return;
                             }
 
                             if (StoreAcc.PriceChecker == false)
@@ -1642,6 +1648,7 @@ namespace BC_frmScanMain
                                     ShowMessage("Le magasin n'est pas autorisé à utiliser ce lecteur de prix.  L'application va terminer.", "Erreur - Magasin", BC_frmShowMessage.MessageTypeEnum.MsgError);
                                 }
                                 this.Close();
+                                return;
                             }
 
                             // 12080 is the same module code the USER_ACCESS-RESP branch checks, so
@@ -1765,6 +1772,11 @@ namespace BC_frmScanMain
         /// </summary>
         public void Comm_Notify(NotifyEvents nEvent, object data)
         {
+            // Notifications that arrive after the form has closed have no window to run on.
+            if (!this.IsHandleCreated)
+            {
+                return;
+            }
             try
             {
                 object notifyLock = new object();

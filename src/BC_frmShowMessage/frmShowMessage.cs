@@ -308,7 +308,7 @@ namespace BC_frmShowMessage
             // 
             this.btnNo.Location = new System.Drawing.Point(6, 9);
             this.btnNo.Name = "btnNo";
-            this.btnNo.Size = new System.Drawing.Size(72, 20);
+            this.btnNo.Size = new System.Drawing.Size(72, 22);
             this.btnNo.TabIndex = 12;
             this.btnNo.Text = "No";
             this.btnNo.Visible = false;
@@ -318,7 +318,7 @@ namespace BC_frmShowMessage
             // 
             this.btnYes.Location = new System.Drawing.Point(160, 9);
             this.btnYes.Name = "btnYes";
-            this.btnYes.Size = new System.Drawing.Size(72, 20);
+            this.btnYes.Size = new System.Drawing.Size(72, 22);
             this.btnYes.TabIndex = 11;
             this.btnYes.Text = "Yes";
             this.btnYes.Visible = false;
@@ -328,7 +328,7 @@ namespace BC_frmShowMessage
             // 
             this.btnMsgOk.Location = new System.Drawing.Point(83, 9);
             this.btnMsgOk.Name = "btnMsgOk";
-            this.btnMsgOk.Size = new System.Drawing.Size(72, 20);
+            this.btnMsgOk.Size = new System.Drawing.Size(72, 22);
             this.btnMsgOk.TabIndex = 10;
             this.btnMsgOk.Text = "Ok";
             this.btnMsgOk.Visible = false;
