@@ -166,7 +166,10 @@ namespace MelneVan.Tests
             answer.Tick += delegate
             {
                 if (form != null && form.IsDisposed)
+                {
                     answer.Stop();
+                    return;
+                }
                 foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f is BC_frmShowMessage.frmShowMessage).ToList())
                 {
                     dialogs.Add(Text(dialog, "labHeaderMsg"));
