@@ -133,6 +133,9 @@ namespace MelneVan.Tests
                 {
                     failure = ex;
                 }
+                // A failed test leaves no window behind for the next one.
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    form.Close();
                 done.Set();
             });
             Assert.True(done.WaitOne(TimeSpan.FromSeconds(120)), "the UI thread did not end");

@@ -239,6 +239,20 @@ namespace MelneVan.Tests
             });
         }
 
+        [Fact]
+        public void OrientationChangeRescalesTheForm()
+        {
+            RunUi(() =>
+            {
+                FrmScanMain form = StartOffline(false);
+                bool landscape = Screen.PrimaryScreen.Bounds.Width > Screen.PrimaryScreen.Bounds.Height;
+                typeof(FrmScanMain).GetField("bPortrait", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, landscape);
+                form.Height -= 10;
+                Assert.Equal(!landscape, (bool)Static(typeof(FrmScanMain), "bPortrait"));
+                form.Close();
+            });
+        }
+
         [Theory]
         [InlineData(false, Keys.Down, false)]
         [InlineData(true, Keys.Down, true)]
