@@ -92,7 +92,7 @@ namespace StoreServer
             return "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\" ?>\r\n" + transaction.ToString(SaveOptions.DisableFormatting);
         }
 
-        public static string Handle(string request, XElement data)
+        private static string Handle(string request, XElement data)
         {
             XElement transaction = XDocument.Parse(request.Trim()).Root;
             XElement header = transaction.Element("Header");
