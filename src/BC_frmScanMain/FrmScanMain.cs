@@ -303,6 +303,7 @@ namespace BC_frmScanMain
             this.panLanguage.Name = "panLanguage";
             this.panLanguage.Size = new System.Drawing.Size(73, 30);
             this.panLanguage.Click += new System.EventHandler(this.panLanguage_Click);
+            this.labLanguage.Click += new System.EventHandler(this.panLanguage_Click);
             // 
             // labLanguage
             // 
@@ -418,6 +419,7 @@ namespace BC_frmScanMain
             this.panLanguageErr.Name = "panLanguageErr";
             this.panLanguageErr.Size = new System.Drawing.Size(73, 30);
             this.panLanguageErr.Click += new System.EventHandler(this.panLanguage_Click);
+            this.labLanguageError.Click += new System.EventHandler(this.panLanguage_Click);
             // 
             // labLanguageError
             // 
@@ -788,7 +790,7 @@ namespace BC_frmScanMain
         }
 
         /// <summary>
-        /// A reader that cannot be initialised closes the form before the rest of Load runs.
+        /// A reader that cannot be initialised closes the form once Load has returned, and skips the rest of Load.
         /// </summary>
         private void FrmScanMain_Load(object sender, System.EventArgs e)
         {
@@ -798,7 +800,7 @@ namespace BC_frmScanMain
             }
             else
             {
-                this.Close();
+                this.BeginInvoke(new MethodInvoker(this.Close));
                 return;
             }
             if (Symbol.Win32.PlatformType.IndexOf("PocketPC") != -1)

@@ -143,6 +143,22 @@ namespace MelneVan.Tests
                     ((Button)chosen.Controls.Find("btnOk", true)[0]).PerformClick();
                     Assert.Equal("SCN2:", chosen.GetDeviceName());
                 });
+                WriteConfig("1", "clerk", "1234", ServerPort);
+                RunUi(() =>
+                {
+                    List<string> dialogs = new List<string>();
+                    Timer ok = new Timer { Interval = 200 };
+                    ok.Tick += delegate
+                    {
+                        foreach (SelectDevForm form in Application.OpenForms.OfType<SelectDevForm>().ToList())
+                            ((Button)form.Controls.Find("btnOk", true)[0]).PerformClick();
+                    };
+                    ok.Start();
+                    FrmScanMain none = Start(dialogs);
+                    Assert.True(WaitFor(() => none.IsDisposed, 10));
+                    Assert.Equal(new[] { "Scan Not Found" }, dialogs);
+                    ok.Stop();
+                });
             }
             finally
             {

@@ -212,9 +212,11 @@ namespace MelneVan.Tests
                 Call(form, "tabCtrlMain_KeyDown", form, up);
                 Assert.Equal(new[] { "Veuillez scanner un produit", "Recherche de produit", "English", "Lecteur # 1", "Résultat de la recherche", "Veuillez vous adresser au commis", "English", "Vérificateur de prix - LANDAVEL" },
                     new[] { Text(form, "labScanMsg"), Text(form, "labProdSearch"), Text(form, "labLanguage"), Text(form, "labScanNo"), Text(form, "labErrorHeader"), Text(form, "labMainError"), Text(form, "labLanguageError"), form.Text });
-                Call(form, "tabCtrlMain_KeyDown", form, up);
+                Call(form.Controls.Find("labLanguageError", true)[0], "OnClick", EventArgs.Empty);
                 Assert.Equal(new[] { "Scan your product here", "Product search", "French", "Scan # 1", "Search Result", "French" },
                     new[] { Text(form, "labScanMsg"), Text(form, "labProdSearch"), Text(form, "labLanguage"), Text(form, "labScanNo"), Text(form, "labErrorHeader"), Text(form, "labLanguageError") });
+                Call(form.Controls.Find("labLanguage", true)[0], "OnClick", EventArgs.Empty);
+                Assert.Equal("Veuillez scanner un produit", Text(form, "labScanMsg"));
                 form.Close();
             });
         }
