@@ -151,6 +151,10 @@ namespace BC_frmScanMain
         public static extern int GetDeviceCaps(IntPtr hdc, int index);
         [DllImport("coredll.dll", SetLastError=false)]
         public static extern int GetCapture();
+        [DllImport("coredll.dll", SetLastError = false)]
+        public static extern IntPtr GetDC(IntPtr hWnd);
+        [DllImport("coredll.dll", SetLastError = false)]
+        public static extern int ReleaseDC(IntPtr hWnd, IntPtr hdc);
 
         /// <summary>
         /// The disposed flag makes repeated calls do nothing. The scanner is released in OnClosing,
@@ -731,19 +735,24 @@ namespace BC_frmScanMain
         
         /// <summary>
         /// Index 88 of GetDeviceCaps is the horizontal logical pixels per inch (LOGPIXELSX). The 90
-        /// in GetDPIY is the vertical one.
+        /// in GetDPIY is the vertical one. The device context is the screen's when no window has
+        /// the capture.
         /// </summary>
         private static float GetDPIX()
         {
-            IntPtr hdc = (IntPtr)GetCapture();
+            IntPtr hwnd = (IntPtr)GetCapture();
+            IntPtr hdc = GetDC(hwnd);
             float dpi = GetDeviceCaps(hdc, 88);
+            ReleaseDC(hwnd, hdc);
             return dpi;
         }
 
         private static float GetDPIY()
         {
-            IntPtr hdc = (IntPtr)GetCapture();
+            IntPtr hwnd = (IntPtr)GetCapture();
+            IntPtr hdc = GetDC(hwnd);
             float dpi = GetDeviceCaps(hdc, 90);
+            ReleaseDC(hwnd, hdc);
             return dpi;
         }
 
@@ -1031,8 +1040,8 @@ namespace BC_frmScanMain
         }
 
         /// <summary>
-        /// Attaches the handlers once, enables the reader and queues one read. If a result is
-        /// already pending it is handled at once instead, and HandleData calls back here.
+        /// Attaches the handlers once, enables the reader and queues one read. A read already
+        /// pending is left to complete through ReadNotify.
         /// </summary>
         private void StartRead()
         {
@@ -1061,11 +1070,6 @@ namespace BC_frmScanMain
                         if (!MyReaderData.IsPending)
                         {
                             MyReader.Actions.Read(MyReaderData);
-                        }
-                        else
-                        {
-                            HandleData(MyReaderData);
-                            System.Threading.Thread.Sleep(10);
                         }
                     }
                 }
@@ -1195,8 +1199,8 @@ namespace BC_frmScanMain
         
         /// <summary>
         /// Re-arms the soft trigger whenever the scanner returns to IDLE, which keeps it scanning
-        /// continuously. FSleepMode holds this off after a read until the price page or the timer
-        /// clears it.
+        /// continuously. FSleepMode holds this off after a read until the price page, the timer or
+        /// a failed read clears it.
         /// </summary>
         private void MyReader_StatusNotify(object sender, System.EventArgs e)
         {
@@ -1219,7 +1223,8 @@ namespace BC_frmScanMain
             FSleepMode = true;
             MyReader.Info.SoftTrigger = false;
             ReaderData TheReaderData = MyReader.GetNextReaderData();
-            // Failed reads other than a hardware error are dropped without a message.
+            // Failed reads other than a hardware error are dropped without a message, and reading
+            // starts again.
             if (TheReaderData.Result == Symbol.Results.SUCCESS)
             {
                 HandleData(TheReaderData);
@@ -1240,6 +1245,8 @@ namespace BC_frmScanMain
                 {
                     StatusStr = "Read Canceled\nResult = " + TheReaderData.Result.ToString();
                 }
+                FSleepMode = false;
+                RestartRead();
             }
         }
 
@@ -1531,6 +1538,7 @@ namespace BC_frmScanMain
                             if (xAccessCode == 0 || xAccessCode >= 4)
                             {
                                 xERROR_MSG = "";
+                                labLanguage.Tag = FLng;
                                 TranslateLabels(FLng);                                
                                 SetPageForm(PAGE_WAIT);
                                 // FStoreNo here is the value set by SCAN_INFO-RESP, which arrives

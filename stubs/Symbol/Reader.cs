@@ -96,7 +96,7 @@ namespace Symbol.Barcode
 
             public void Disable()
             {
-                Flush();
+                reader.Cancel(false);
                 reader.Info.IsEnabled = false;
                 reader.SetState(States.DISABLED);
             }
@@ -125,18 +125,15 @@ namespace Symbol.Barcode
                 reader.Info.SoftTrigger = !reader.Info.SoftTrigger;
             }
 
-            /// <summary>Cancels the pending read and drops the reads not yet fetched.</summary>
+            /// <summary>
+            /// Drops the reads not yet fetched, and returns the pending read through ReadNotify as
+            /// SCNR_CANCELED.
+            /// </summary>
             public void Flush()
             {
-                lock (Sync)
-                {
-                    if (reader.pendingData != null)
-                        reader.pendingData.IsPending = false;
-                    reader.pendingData = null;
-                    reader.readQueue.Clear();
-                    if (reader.Info.IsEnabled)
-                        reader.SetState(States.IDLE);
-                }
+                reader.Cancel(true);
+                if (reader.Info.IsEnabled)
+                    reader.SetState(States.IDLE);
             }
         }
 
@@ -197,6 +194,26 @@ namespace Symbol.Barcode
             {
                 if (current == this)
                     current = null;
+            }
+        }
+
+        /// <summary>Ends the pending read, as canceled when notify is set, and drops the reads not yet fetched.</summary>
+        private void Cancel(bool notify)
+        {
+            lock (Sync)
+            {
+                readQueue.Clear();
+                if (pendingData != null)
+                {
+                    pendingData.IsPending = false;
+                    pendingData.Result = Results.SCNR_CANCELED;
+                    if (notify)
+                    {
+                        readQueue.Enqueue(pendingData);
+                        context.Post(delegate { Raise(ReadNotify, readQueue); }, null);
+                    }
+                }
+                pendingData = null;
             }
         }
 

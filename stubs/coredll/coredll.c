@@ -44,14 +44,26 @@ int CloseHandle(intptr_t handle)
     return close((int)handle) == 0;
 }
 
+/* A null handle is no device context, and gives 0 as on the device. */
 int GetDeviceCaps(void *hdc, int index)
 {
-    return (index == LOGPIXELSX || index == LOGPIXELSY) ? 96 : 0;
+    return hdc && (index == LOGPIXELSX || index == LOGPIXELSY) ? 96 : 0;
 }
 
 int GetCapture(void)
 {
     return 0;
+}
+
+/* Every window draws on the one 96 dpi screen, whose device context is handle 1. */
+intptr_t GetDC(intptr_t window)
+{
+    return 1;
+}
+
+int ReleaseDC(intptr_t window, intptr_t hdc)
+{
+    return 1;
 }
 
 /* There is no HHTaskBar and no parked window here. */

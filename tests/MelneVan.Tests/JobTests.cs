@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using BC_Communication;
 using BC_DeviceSocket;
@@ -48,6 +49,9 @@ namespace MelneVan.Tests
             {
                 FrmScanMain form = Start(new List<string>());
                 Assert.True(WaitFor(() => form.StoreAcc.PriceChecker, 20));
+                // A start while the read from Load is queued, then a read that ends canceled.
+                Call(form, "StartRead");
+                ((Symbol.Barcode.Reader)typeof(FrmScanMain).GetField("MyReader", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Actions.Flush();
                 Scan("112345678902");
                 Assert.True(WaitFor(() => Page(form) == 1, 10));
                 Assert.Equal("RBT", Text(form, "labLine"));
