@@ -49,12 +49,13 @@ namespace BC_frmShowMessage
                     this.Text = "Error";
                     break;
                 case MessageTypeEnum.MsgQuestion:
-                    this.Tag = "Question";
+                    this.Text = "Question";
                     break;
                 default:
                     break;
             }
-            string LCalculateMessage = pMessage;
+            // Trimmed once here, so each count StrWordTrunc reports also holds for this text.
+            string LCalculateMessage = pMessage.Trim();
             int LWordLeft = 0;
             // A message of 35 characters or fewer fits on one line. A longer one is cut to at most
             // 35 characters. LWordLeft is then replaced by the count StrWordTrunc reports.
